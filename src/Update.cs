@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+
+public class Update {
+  public static bool Working = false;
+  static bool reporting = false;
+
+  public Update(bool startNow){
+    // Dates as yyyyMMdd integers, so subtraction is not a day count across months: 20240201 -
+    // 20240131 = 70.
+    int NowDay = Int32.Parse(DateTime.Now.ToString("yyyyMMdd"));
+    if(startNow){
+      // The date is recorded as soon as the refresh starts, not when it succeeds.
+      Start(true);
+      FileFS EVdate = new FileFS(Module.localPath + "conf" + Path.DirectorySeparatorChar + "openav" + Path.DirectorySeparatorChar + "lastupdate");
+      EVdate.Write(NowDay.ToString());
+    }else{
+      if(Module.getConfBool(Module.localPath + "conf" + Path.DirectorySeparatorChar + "openav" + Path.DirectorySeparatorChar + "enabledbupdate") == true){
+        FileFS day =  new FileFS(Module.localPath + "conf" + Path.DirectorySeparatorChar + "openav" + Path.DirectorySeparatorChar + "updateday");
+        // Throws if either config file is missing or not an integer.
+        int EVdays = Int32.Parse(day.Read().Trim());
+        FileFS last = new FileFS(Module.localPath + "conf" + Path.DirectorySeparatorChar + "openav" + Path.DirectorySeparatorChar + "lastupdate");
+        int LastDay = Int32.Parse(last.Read().Trim());
+        Console.WriteLine("Update evry={0} Last update={1} Now={2}",EVdays,LastDay,NowDay);
+        // Refreshes when at least EVdays have passed in the yyyyMMdd arithmetic.
+        if(NowDay - LastDay >= EVdays){
+          Console.WriteLine("Start silent updateing");
+          Start(false);
+          FileFS EVdate = new FileFS(Module.localPath + "conf" + Path.DirectorySeparatorChar + "openav" + Path.DirectorySeparatorChar + "lastupdate");
+          EVdate.Write(NowDay.ToString());
+        }
+      }
+    }
+  }
+
+  public static void Start(bool report){
+    // Check and set are not atomic; two near-simultaneous calls can both start a refresh.
+    if(Working == false){
+      Working = true;
+      reporting = report;
+      Thread UpdateNow = new Thread(new ThreadStart(Update.UpdateNow));
+      UpdateNow.Start();
+    }
+  }
+
+  static void UpdateNow() {
+    string buffer=null;
+    try {
+      Working = true;
+      Process ProcessFC = new Process();
+      ProcessFC.StartInfo.FileName = Module.localPath + "freshclam.exe";
+      ProcessFC.StartInfo.Arguments = "--verbose";
+      if(reporting == false){
+        ProcessFC.StartInfo.CreateNoWindow = true;
+        ProcessFC.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+      }
+      ProcessFC.StartInfo.RedirectStandardOutput = true;
+      ProcessFC.StartInfo.UseShellExecute = false;
+      ProcessFC.EnableRaisingEvents = true;
+      ProcessFC.Start();
+      if(reporting == true){
+        while(!ProcessFC.HasExited){
+          // ReadToEnd blocks until output closes, so the loop normally runs once.
+          buffer = ProcessFC.StandardOutput.ReadToEnd().Trim();
+          Console.WriteLine("[" + buffer + "]");
+        }
+      }else ProcessFC.WaitForExit();
+      ProcessFC.Close();
+      ProcessFC.Dispose();
+    } catch (Exception e) {
+      Console.WriteLine(e.Message);
+    }
+    // Cleared even after a failure so later refreshes can start.
+    Working = false;
+  }
+}
