@@ -38,12 +38,12 @@ public partial class MainWindow: Gtk.Window
 		// Both reloads run before guiRedy is set and also clear any selection.
 		reloadQuaranteneGui();
 		reloadRuleAv();
-		chkAvFileScan.Active=getConfBool(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"enableavfile");
-		nThreads.Text=new FileFS(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"threads").Read().Trim();
-		chkAppUpdate.Active=getConfBool(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"enableappupdate");
+		chkAvFileScan.Active=getConfBool(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"enableavfile");
+		nThreads.Text=new FileFS(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"threads").Read().Trim();
+		chkAppUpdate.Active=getConfBool(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"enableappupdate");
 		// Throws if the updateday file holds no integer text.
-		nAvUpdate.Value=Int32.Parse(new FileFS(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"updateday").Read().Trim());
-		chkDbUpdate.Active=getConfBool(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"enabledbupdate");
+		nAvUpdate.Value=Int32.Parse(new FileFS(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"updateday").Read().Trim());
+		chkDbUpdate.Active=getConfBool(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"enabledbupdate");
 		// Set last: any handler fired by the assignments above is ignored.
 		guiRedy=true;
 	}
@@ -229,7 +229,7 @@ public partial class MainWindow: Gtk.Window
 	protected virtual void OnNThreadsValueChanged (object sender, System.EventArgs e)
 	{
 		if(guiRedy){
-			FileFS f=new FileFS(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"threads");
+			FileFS f=new FileFS(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"threads");
 			f.Write(nThreads.Text);
 		}
 	}
@@ -244,14 +244,14 @@ public partial class MainWindow: Gtk.Window
 	protected virtual void OnChkAvFileScanClicked (object sender, System.EventArgs e)
 	{
 		if(guiRedy){
-			setConfBool(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"enableavfile",chkAvFileScan.Active);
+			setConfBool(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"enableavfile",chkAvFileScan.Active);
 		}
 	}
 
 	protected virtual void OnChkAppUpdateClicked (object sender, System.EventArgs e)
 	{
 		if(guiRedy){
-			setConfBool(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"enableappupdate",chkAppUpdate.Active);
+			setConfBool(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"enableappupdate",chkAppUpdate.Active);
 		}
 	}
 	
@@ -277,7 +277,7 @@ public partial class MainWindow: Gtk.Window
 	protected virtual void OnNAvUpdateValueChanged (object sender, System.EventArgs e)
 	{
 		if(guiRedy){
-			FileFS f=new FileFS(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"updateday");
+			FileFS f=new FileFS(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"updateday");
 			f.Write(nAvUpdate.Text);
 		}
 	}
@@ -285,7 +285,7 @@ public partial class MainWindow: Gtk.Window
 	protected virtual void OnChkDbUpdateClicked (object sender, System.EventArgs e)
 	{
 		if(guiRedy){
-			setConfBool(Module.localPath+"conf"+Path.DirectorySeparatorChar+"openav"+Path.DirectorySeparatorChar+"enabledbupdate",chkDbUpdate.Active);
+			setConfBool(Module.localPath+"conf"+System.IO.Path.DirectorySeparatorChar+"openav"+System.IO.Path.DirectorySeparatorChar+"enabledbupdate",chkDbUpdate.Active);
 		}
 	}
 	

@@ -508,7 +508,7 @@ namespace OpenAVgui
 					workValue.RemoveAt(pos);
 					}
 			}
-			GC.Collect();
+			System.GC.Collect();
 		}
 		public static void EndScanThread(string path){ //each time a daemon finish to work
 			bool found=false;
@@ -532,7 +532,7 @@ namespace OpenAVgui
 						bufferPrefix.RemoveAt(j);
 						cycleGC++;
 						if(cycleGC==20){
-							GC.Collect();
+							System.GC.Collect();
 							cycleGC=0;
 						}
 						found=true;
