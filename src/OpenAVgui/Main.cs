@@ -337,6 +337,7 @@ namespace OpenAVgui
 		}
 		
 		public static bool canScan(string path) { //only for the valid file
+			string file=path; //the file as the file system names it
 			path=path.ToLower();
 			
 			//Exclude clamav temp folder and system volume information
@@ -347,7 +348,7 @@ namespace OpenAVgui
 
 			//it's a folder?
 			try {
-				if ((File.GetAttributes(path) & FileAttributes.Directory) == FileAttributes.Directory)
+				if ((File.GetAttributes(file) & FileAttributes.Directory) == FileAttributes.Directory)
 					return false;
 			}
 			//it's not a folder
@@ -410,6 +411,7 @@ namespace OpenAVgui
 		static List<string> workName = new List<string>();
 		static List<int> workValue = new List<int>();
 		static List<int> workTot = new List<int>();
+		static List<string> scanning = new List<string>();
 
 		
 		public ThreadHub() {
@@ -420,7 +422,7 @@ namespace OpenAVgui
 			if(maxThreads<=0 || maxThreads>16) maxThreads=2;
 			
 			fClamd = new FileFS(Module.localPath + "clamd.conf");
-			fClamd.Write(string.Concat("TCPSocket 3310",Environment.NewLine,"MaxThreads ",maxThreads,Environment.NewLine,"LogFile ", Module.localPath, "clamd.log",Environment.NewLine,"DatabaseDirectory ",Module.localPath.Substring(0, Module.localPath.Length-1)));
+			fClamd.Write(string.Concat("TCPSocket 3310",Environment.NewLine,"TCPAddr 127.0.0.1",Environment.NewLine,"MaxThreads ",maxThreads,Environment.NewLine,"LogFile ", Module.localPath, "clamd.log",Environment.NewLine,"DatabaseDirectory ",Module.localPath.Substring(0, Module.localPath.Length-1)));
 
 			//set the right number for the scan
 			ScanThreads = new ScanThread[maxThreads];
@@ -459,15 +461,17 @@ namespace OpenAVgui
 		static void ExecBuffer(){ //this one is called by the AddRequest method and form the threads
 			if(buffer.Count == 0){
 				if(lastWorkingValue) {
-					Module.setTrayIcon(false);
+					Gtk.Application.Invoke(delegate { Module.setTrayIcon(false); });
 					lastWorkingValue = false;
 				}
 			}else{
 				if(!lastWorkingValue) {
-					Module.setTrayIcon(true);
+					Gtk.Application.Invoke(delegate { Module.setTrayIcon(true); });
 					lastWorkingValue = true;
 				}
-				if(CanRunMoreScanThread()) AddScanThreads(buffer[0]);
+				//a free thread takes the first queued file that no thread is scanning
+				string next = buffer.Find(p => !scanning.Contains(p));
+				if(next != null && CanRunMoreScanThread()) AddScanThreads(next);
 			}
 		}
 		
@@ -486,6 +490,7 @@ namespace OpenAVgui
 			for(int i=0;!isSet && i<ScanThreads.Length;i++){
 				if(!ScanThreads[i].Working) {
 					isSet = true;
+					scanning.Add(path);
 					ScanThreads[i].SetWork(path);
 				}
 			}
@@ -502,7 +507,8 @@ namespace OpenAVgui
 				int pos = GetIndexOfWork(prefix);
 				if(pos != -1) 
 					{
-					if(Module.MainWin != null) Module.MainWin.ScanAnsware(prefix, workValue[pos], workValue[pos]);
+					int done = workValue[pos];
+					Gtk.Application.Invoke(delegate { if(Module.MainWin != null) Module.MainWin.ScanAnsware(prefix, done, done); });
 					workName.RemoveAt(pos);
 					workTot.RemoveAt(pos);
 					workValue.RemoveAt(pos);
@@ -513,6 +519,7 @@ namespace OpenAVgui
 		public static void EndScanThread(string path){ //each time a daemon finish to work
 			bool found=false;
 			lock(buffer){
+				scanning.Remove(path);
 				for(int i=buffer.Count, j=0; !found && j<i; j++) //find the work
 				{
 					if(path.CompareTo(buffer[j])==0) { //found the work
@@ -521,7 +528,9 @@ namespace OpenAVgui
 							int pos = GetIndexOfWork(bufferPrefix[j]);
 							if(pos != -1){
 								workValue[pos] = workValue[pos]+1;
-								if(Module.MainWin != null) Module.MainWin.ScanAnsware(workName[pos], workValue[pos], workTot[pos]);
+								string name = workName[pos];
+								int done = workValue[pos], tot = workTot[pos];
+								Gtk.Application.Invoke(delegate { if(Module.MainWin != null) Module.MainWin.ScanAnsware(name, done, tot); });
 								if(workValue[pos] == workTot[pos]){
 									workName.RemoveAt(pos);
 									workTot.RemoveAt(pos);
@@ -542,7 +551,7 @@ namespace OpenAVgui
 			}
 		}
 		public static void VirusFound(string virus){
-			if(virus[1]==':'){
+			if(virus[1]==':' || virus[0]=='/'){ //a path with a drive, or an absolute path without one
 				lock(buffer){
 					virusFound++;
 					Db infectedFiles = new Db(Module.localPath +"conf"+System.IO.Path.DirectorySeparatorChar+ "quarantene");
@@ -553,7 +562,7 @@ namespace OpenAVgui
 						if(vname.EndsWith("FOUND")) vname=vname.Substring(0,vname.Length-6);
 						Console.WriteLine("NOME DEL VIRUS ["+vname+"]");
 						infectedFiles.Add(string.Concat(vns[0].Substring(0,separator),'|',getActualVirusPath(vns[1].Substring(separator+2,vns[1].Length-(separator+2)))	,'|',vname));
-						if(Module.MainWin!=null) Module.MainWin.reloadQuaranteneGui();
+						Gtk.Application.Invoke(delegate { if(Module.MainWin!=null) Module.MainWin.reloadQuaranteneGui(); });
 						new MsgNotify(Module.localPath+ "notifyv.png", "OpenAV moved to quarantene a virus", vname);
 					}else
 						Console.WriteLine("Unknow return from ClamWin: ["+virus+"]");
@@ -574,7 +583,7 @@ namespace OpenAVgui
 			for(i=0;i<s.Length;i++){
 				if(s[i]==':'){
 					times++;
-					if(times==2) return i;
+					if(times==(s[1]==':' ? 2 : 1)) return i; //the colon after the path
 				}
 			}
 			return 0;
