@@ -15,9 +15,9 @@ public class ScanFolder {
   void ScanFolderThread(){
     // Ensures a trailing separator; the same normalized root is passed with every queued file.
     if(!path.EndsWith(Path.DirectorySeparatorChar.ToString())) path = path + Path.DirectorySeparatorChar;
-    string[] folders = this.getFoldersRecursive(path);
-    // Only files inside subfolders are queued; the root itself is never listed by
-    // getFoldersRecursive.
+    List<string> folders = new List<string>(this.getFoldersRecursive(path));
+    // getFoldersRecursive lists only the descendants, so the root is put first to queue its own files too.
+    folders.Insert(0, path);
     foreach(string folder in folders){
       // Empty entries are skipped so no blank path is queued.
       if(folder.Length == 0) continue;
@@ -25,9 +25,8 @@ public class ScanFolder {
       string[] files = file.getFolder();
       foreach(string fl in files){
         if(fl.Length == 0) continue;
-        // File names are lowercased before queuing, so case-sensitive file systems may not resolve
-        // them.
-        ThreadHub.AddRequest(path,fl.ToLower());
+        // getFolder gives bare names; the scanner is handed the full path, as the file system names it.
+        ThreadHub.AddRequest(path,Path.Combine(folder,fl));
       }
     }
     Console.WriteLine("************************");
