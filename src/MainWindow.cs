@@ -234,10 +234,18 @@ public partial class MainWindow: Gtk.Window
 		}
 	}
 
+	/// <summary>
+	/// The root of the system drive that Complete scan walks: %SystemDrive% and a separator ("C:\" on
+	/// Windows), the file system root where SystemDrive is unset.
+	/// </summary>
+	private static string SystemRoot(){
+		return Environment.GetEnvironmentVariable("SystemDrive")+System.IO.Path.DirectorySeparatorChar;
+	}
+
 	protected virtual void OnBtnAvCompleteScanClicked (object sender, System.EventArgs e)
 	{
 		if(guiRedy){
-			ScanFolder scan=new ScanFolder("C:\\");
+			ScanFolder scan=new ScanFolder(SystemRoot());
 		}
 	}
 
@@ -263,7 +271,7 @@ public partial class MainWindow: Gtk.Window
 	protected virtual void OnBtnAvCompleteScanStopClicked (object sender, System.EventArgs e)
 	{
 		if(guiRedy){
-			ThreadHub.UndoScan("C:\\");
+			ThreadHub.UndoScan(SystemRoot());
 		}
 	}
 
