@@ -150,11 +150,11 @@ public partial class MainWindow: Gtk.Window
 		quaranteneDirColumn.AddAttribute(quaranteneDirRow, "text", 1);
 		Gtk.ListStore store = new Gtk.ListStore (typeof (string),typeof(string));
 		QuaranteneRules rules=new QuaranteneRules();
-		// Each entry is split on '|'; field 0 is shown as the virus column and field 2 as the
-		// location column, so every entry needs at least three fields.
+		// Each entry is "original path|stored path|virus name": field 2 is shown as the virus column
+		// and field 0 as the location column, so every entry needs at least three fields.
 		foreach(string var in rules.GetAll()){
 			string[] p=var.Split('|');
-			store.AppendValues(p[0],p[2]);
+			store.AppendValues(p[2],p[0]);
 		}
 		treeQuarantene.Model = store;
 	}

@@ -327,13 +327,14 @@ namespace OpenAVgui
 		}
 		public static void RefreshExluded(){
 			AvFileRules avRules = new AvFileRules();
-			cacheExludedFile = avRules.GetStartWith("EFI",false);
-			cacheExludedFolder = avRules.GetStartWith("EFL",false);
-			cacheExludedExtension = avRules.GetStartWith("EEX",false);
+			//rules are kept lowercased, as canScan lowercases the path it checks
+			cacheExludedFile = Array.ConvertAll(avRules.GetStartWith("EFI",false), r => r.ToLower());
+			cacheExludedFolder = Array.ConvertAll(avRules.GetStartWith("EFL",false), r => r.ToLower());
+			cacheExludedExtension = Array.ConvertAll(avRules.GetStartWith("EEX",false), r => r.ToLower());
 			
-			cacheAcceptFile = avRules.GetStartWith("AFI",false);
-			cacheAcceptFolder = avRules.GetStartWith("AFL",false);
-			cacheAcceptExtension = avRules.GetStartWith("AEX",false);
+			cacheAcceptFile = Array.ConvertAll(avRules.GetStartWith("AFI",false), r => r.ToLower());
+			cacheAcceptFolder = Array.ConvertAll(avRules.GetStartWith("AFL",false), r => r.ToLower());
+			cacheAcceptExtension = Array.ConvertAll(avRules.GetStartWith("AEX",false), r => r.ToLower());
 		}
 		
 		public static bool canScan(string path) { //only for the valid file
