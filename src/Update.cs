@@ -8,8 +8,7 @@ public class Update {
   static bool reporting = false;
 
   public Update(bool startNow){
-    // Dates as yyyyMMdd integers, so subtraction is not a day count across months: 20240201 -
-    // 20240131 = 70.
+    // Dates are stored as yyyyMMdd integers; the schedule counts the days between them.
     int NowDay = Int32.Parse(DateTime.Now.ToString("yyyyMMdd"));
     if(startNow){
       // The date is recorded as soon as the refresh starts, not when it succeeds.
@@ -24,8 +23,8 @@ public class Update {
         FileFS last = new FileFS(Module.localPath + "conf" + Path.DirectorySeparatorChar + "openav" + Path.DirectorySeparatorChar + "lastupdate");
         int LastDay = Int32.Parse(last.Read().Trim());
         Console.WriteLine("Update evry={0} Last update={1} Now={2}",EVdays,LastDay,NowDay);
-        // Refreshes when at least EVdays have passed in the yyyyMMdd arithmetic.
-        if(NowDay - LastDay >= EVdays){
+        // Refreshes when at least EVdays days have passed since the last update.
+        if((DateTime.Today - DateTime.ParseExact(LastDay.ToString(), "yyyyMMdd", null)).Days >= EVdays){
           Console.WriteLine("Start silent updateing");
           Start(false);
           FileFS EVdate = new FileFS(Module.localPath + "conf" + Path.DirectorySeparatorChar + "openav" + Path.DirectorySeparatorChar + "lastupdate");
