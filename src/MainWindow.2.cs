@@ -584,5 +584,6 @@ public partial class MainWindow
 		this.chkDbUpdate.Clicked += new System.EventHandler (this.OnChkDbUpdateClicked);
 		this.nAvUpdate.ValueChanged += new System.EventHandler (this.OnNAvUpdateValueChanged);
 		this.btnUpdateNow.Clicked += new System.EventHandler (this.OnBtnUpdateNowClicked);
+		this.button5.Clicked += new System.EventHandler (this.OnBtnUpdateClicked);
 	}
 }
