@@ -563,7 +563,8 @@ namespace OpenAVgui
 						if(vname.EndsWith("FOUND")) vname=vname.Substring(0,vname.Length-6);
 						Console.WriteLine("NOME DEL VIRUS ["+vname+"]");
 						infectedFiles.Add(string.Concat(vns[0].Substring(0,separator),'|',getActualVirusPath(vns[1].Substring(separator+2,vns[1].Length-(separator+2)))	,'|',vname));
-						Gtk.Application.Invoke(delegate { if(Module.MainWin!=null) Module.MainWin.reloadQuaranteneGui(); });
+						//on the GUI thread, still under the lock so that no scan thread writes the records it reads
+						Gtk.Application.Invoke(delegate { lock(buffer){ if(Module.MainWin!=null) Module.MainWin.reloadQuaranteneGui(); } });
 						new MsgNotify(Module.localPath+ "notifyv.png", "OpenAV moved to quarantene a virus", vname);
 					}else
 						Console.WriteLine("Unknow return from ClamWin: ["+virus+"]");
