@@ -12,10 +12,11 @@ using System.Text;
 
 public class RealTimeService {
   static string localPath = AppDomain.CurrentDomain.BaseDirectory;
+  static FileSystemWatcher watcher; //a field, so the collector leaves it watching
 
   public static void Main(string[] args){
     Process clamd = Process.Start(new ProcessStartInfo("clamd", "--foreground --config-file=\"" + localPath + "clamd.conf\"") { UseShellExecute = false });
-    FileSystemWatcher watcher = new FileSystemWatcher(Path.GetFullPath(args[0]));
+    watcher = new FileSystemWatcher(Path.GetFullPath(args[0]));
     watcher.IncludeSubdirectories = true;
     watcher.Created += (s, e) => FileEvent(e.FullPath);
     watcher.Changed += (s, e) => FileEvent(e.FullPath);
