@@ -90,24 +90,12 @@ public class QuaranteneTests {
 		App.Reset();
 		Assert.True(FileEvent.canScan(a) && FileEvent.canScan(b));
 		Assert.False(FileEvent.canScan(dir));
-		App.Reset("EFI:" + a);
-		Assert.False(FileEvent.canScan(a));
-		Assert.True(FileEvent.canScan(b));
-		App.Reset("EFL:" + dir + "/ONLY");
-		Assert.False(FileEvent.canScan(a));
-		Assert.True(FileEvent.canScan(b));
-		App.Reset("EEX:.TXT");
-		Assert.True(FileEvent.canScan(a));
-		Assert.False(FileEvent.canScan(b));
-		App.Reset("AFI:" + b);
-		Assert.False(FileEvent.canScan(a));
-		Assert.True(FileEvent.canScan(b));
-		App.Reset("AFL:" + dir + "/Only");
-		Assert.True(FileEvent.canScan(a));
-		Assert.False(FileEvent.canScan(b));
-		App.Reset("AEX:.com");
-		Assert.True(FileEvent.canScan(a));
-		Assert.False(FileEvent.canScan(b));
+		// Each rule kind, with capitals where the user typed them: whether A.Com and B.txt are scanned.
+		var rules = new[] { ("EFI:" + a, false, true), ("EFL:" + dir + "/ONLY", false, true), ("EEX:.TXT", true, false), ("AFI:" + b, false, true), ("AFL:" + dir + "/Only", true, false), ("AEX:.com", true, false) };
+		foreach (var rule in rules) {
+			App.Reset(rule.Item1);
+			Assert.Equal(new[] { rule.Item2, rule.Item3 }, new[] { FileEvent.canScan(a), FileEvent.canScan(b) });
+		}
 		App.Reset();
 	}
 }
