@@ -49,13 +49,13 @@ namespace OpenAVgui
 			if(!localPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) localPath += System.IO.Path.DirectorySeparatorChar;
 			
 			// *** tray icon definitions ***
-			trayIcon1 = new StatusIcon(new Pixbuf("trayicon-normal.png"));
+			trayIcon1 = new StatusIcon(new Pixbuf(localPath + "trayicon-normal.png"));
 			trayIcon1.Visible = true;
 			trayIcon1.Activate += new EventHandler ((b, e) => { ShowMain(); });
 			trayIcon1.PopupMenu += new Gtk.PopupMenuHandler (OnTrayIconPopup);
 			trayIcon1.Tooltip = "OpenAV - Doe";
 			
-			trayIcon2 = new StatusIcon(new Pixbuf("trayicon-working.png"));
+			trayIcon2 = new StatusIcon(new Pixbuf(localPath + "trayicon-working.png"));
 			trayIcon2.Visible = true;
 			trayIcon2.Activate += new EventHandler ((b, e) => { ShowMain(); });
 			trayIcon2.PopupMenu += new Gtk.PopupMenuHandler (OnTrayIconPopup);

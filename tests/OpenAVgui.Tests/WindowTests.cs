@@ -23,6 +23,19 @@ public class WindowTests {
 	}
 
 	[Fact]
+	public void StartsWithItsTrayIconsFromAnotherWorkingFolder() {
+		string cwd = Directory.GetCurrentDirectory();
+		Directory.SetCurrentDirectory(Path.GetTempPath());
+		try {
+			new Module();
+			Module.setTrayIcon(false);
+		} finally {
+			Directory.SetCurrentDirectory(cwd);
+		}
+		Assert.False(App.Working());
+	}
+
+	[Fact]
 	public void LeftMenuReachesAllFourPages() {
 		App.Window();
 		Click("btnScanner1");
