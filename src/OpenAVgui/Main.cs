@@ -271,7 +271,7 @@ namespace OpenAVgui
 			server.Start(); 
 			while(canWork){
 				try{
-					System.Net.Sockets.Socket connected = server.AcceptSocket();
+					using(System.Net.Sockets.Socket connected = server.AcceptSocket()){
 						if(connected.Connected){
 							System.Net.Sockets.NetworkStream stream = new System.Net.Sockets.NetworkStream(connected);
 							StreamWriter writer = new StreamWriter(stream);
@@ -301,6 +301,7 @@ namespace OpenAVgui
 							writer.Flush(); 
 						}
 					connected.Close();
+					}
 				} catch (Exception error){
 					Console.WriteLine(error.ToString());
 				}
@@ -353,7 +354,7 @@ namespace OpenAVgui
 					return false;
 			}
 			//it's not a folder
-			finally{}
+			catch(Exception){}
 			
 			//let's check for file excluded:
 			for(int i=0; i<cacheExludedFile.Length; i++){

@@ -67,10 +67,13 @@ public class App : IDisposable {
 		return Field<StatusIcon>(typeof(Module), "trayIcon2").Visible && !Field<StatusIcon>(typeof(Module), "trayIcon1").Visible;
 	}
 
-	public static void Send(string line) {
+	// Sends a line to the program's listener and gives its reply, or null when none comes within 5 s.
+	public static string Send(string line) {
 		using (TcpClient client = new TcpClient("127.0.0.1", 8122)) {
 			byte[] b = Encoding.UTF8.GetBytes(line + "\n");
 			client.GetStream().Write(b, 0, b.Length);
+			client.ReceiveTimeout = 5000;
+			try { return new StreamReader(client.GetStream()).ReadLine(); } catch (IOException) { return null; }
 		}
 	}
 

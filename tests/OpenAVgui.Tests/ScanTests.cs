@@ -90,7 +90,7 @@ public class ScanTests {
 		App.Reset("EFL:" + dir + "/Excluded");
 		string excluded = App.Eicar(dir + "/Excluded/E.com");
 		string scanned = App.Eicar(dir + "/Scanned/S.com");
-		App.Send("RealTime|" + dir + "/Gone.com");
+		Assert.Equal("200 OK", App.Send("RealTime|" + dir + "/Gone.com"));
 		App.Send("RealTime|" + excluded);
 		App.Send("RealTime|" + scanned);
 		Assert.True(App.Until(() => App.Records().Length == 1 && App.Idle()));
