@@ -383,7 +383,7 @@ namespace OpenAVgui
 					return true;
 			}
 			//so [path] don't have any specified file name, let check the folder
-			if(!isPartOf) return false;
+			if(!isPartOf && (cacheAcceptFolder == null || cacheAcceptFolder.Length == 0)) return false;
 			
 			//I CHECK IF THIS FOLDER BELONG TO AN ACCEPT RULE
 			if(cacheAcceptFolder == null || cacheAcceptFolder.Length == 0) isPartOf = true;

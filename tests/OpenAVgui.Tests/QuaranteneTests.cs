@@ -96,6 +96,9 @@ public class QuaranteneTests {
 			App.Reset(rule.Item1);
 			Assert.Equal(new[] { rule.Item2, rule.Item3 }, new[] { FileEvent.canScan(a), FileEvent.canScan(b) });
 		}
+		// A Scan only file rule leaves the Scan only folders in force.
+		App.Reset("AFI:" + b, "AFL:" + dir + "/Only");
+		Assert.True(FileEvent.canScan(a) && FileEvent.canScan(b));
 		App.Reset();
 	}
 }
