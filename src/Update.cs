@@ -65,7 +65,11 @@ public class Update {
           buffer = ProcessFC.StandardOutput.ReadToEnd().Trim();
           Console.WriteLine("[" + buffer + "]");
         }
-      }else ProcessFC.WaitForExit();
+      }else{
+        // The output is drained, so that a long one cannot fill the pipe and hold freshclam.
+        ProcessFC.StandardOutput.ReadToEnd();
+        ProcessFC.WaitForExit();
+      }
       ProcessFC.Close();
       ProcessFC.Dispose();
     } catch (Exception e) {

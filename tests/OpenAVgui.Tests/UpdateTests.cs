@@ -19,6 +19,18 @@ public class UpdateTests {
 		Assert.Equal(Today, File.ReadAllText(App.Conf("openav/lastupdate")));
 	}
 
+	[Fact]
+	public void SilentUpdateEndsWhenFreshclamWritesMoreThanThePipeHolds() {
+		string freshclam = Module.localPath + "freshclam.exe", shipped = File.ReadAllText(freshclam);
+		try {
+			File.WriteAllText(freshclam, "#!/bin/sh\nseq 20000\n");
+			Update.Start(false);
+			Assert.True(App.Until(() => !Update.Working, 30));
+		} finally {
+			File.WriteAllText(freshclam, shipped);
+		}
+	}
+
 	// Update(false) at start: whether the silent update ran shows in lastupdate.
 	static bool RunsAtStart(bool ticked, DateTime last, int days) {
 		File.WriteAllText(App.Conf("openav/enabledbupdate"), ticked ? "1" : "0");
