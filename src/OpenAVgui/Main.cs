@@ -792,6 +792,7 @@ namespace OpenAVgui
 				while ((size = dataStream.Read (buffer, 0, buffer.Length)) != 0) {
 					builder.Append (Encoding.ASCII.GetString (buffer, 0, size));
 				}
+				response.Close();
 			}
 			catch (Exception err)
 			{
