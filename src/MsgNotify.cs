@@ -25,6 +25,7 @@ public class MsgNotify {
       ProcAV.StartInfo.Arguments = "\"" + EscapeArg(IconPath) + "\" \"" + EscapeArg(Title) + "\" \"" + EscapeArg(Msg) + "\"";
       ProcAV.StartInfo.UseShellExecute = false;
       ProcAV.Start();
+      ProcAV.Dispose();
     }catch(Exception e){
       Console.WriteLine("ERROR: " + e.Message);
     }

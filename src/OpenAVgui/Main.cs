@@ -250,6 +250,7 @@ namespace OpenAVgui
 				}
 			}catch (System.Net.Sockets.SocketException err){
 				Console.WriteLine(err.ToString());
+				if(sock != null) sock.Close();
 			}
 		}
 	}
