@@ -10,6 +10,7 @@ using Gtk;
 using Stetic;
 using Mono.Unix;
 using Gdk;
+using GC = System.GC;
 
 namespace OpenAVgui
 {
@@ -517,7 +518,7 @@ namespace OpenAVgui
 					workValue.RemoveAt(pos);
 					}
 			}
-			System.GC.Collect();
+			GC.Collect();
 		}
 		public static void EndScanThread(string path){ //each time a daemon finish to work
 			bool found=false;
@@ -544,7 +545,7 @@ namespace OpenAVgui
 						bufferPrefix.RemoveAt(j);
 						cycleGC++;
 						if(cycleGC==20){
-							System.GC.Collect();
+							GC.Collect();
 							cycleGC=0;
 						}
 						found=true;
