@@ -152,8 +152,8 @@ public partial class MainWindow: Gtk.Window
 		QuaranteneRules rules=new QuaranteneRules();
 		// Each entry is "original path|stored path|virus name": field 2 is shown as the virus column
 		// and field 0 as the location column, so every entry needs at least three fields.
-		foreach(string var in rules.GetAll()){
-			string[] p=var.Split('|');
+		foreach(string record in rules.GetAll()){
+			string[] p=record.Split('|');
 			store.AppendValues(p[2],p[0]);
 		}
 		treeQuarantene.Model = store;
@@ -316,29 +316,29 @@ public partial class MainWindow: Gtk.Window
 	protected virtual void OnBtnAvRuleRemoveClicked (object sender, System.EventArgs e)
 	{
 		if(lastAvRules!=null){
-			string[] vari=lastAvRules.Split(':');
-			if(vari.Length==2){
-				AvFileRules t=new AvFileRules();
+			string[] indexes=lastAvRules.Split(':');
+			if(indexes.Length==2){
+				AvFileRules rules=new AvFileRules();
 				// The index in the path is used to pick from GetStartWith(prefix, true), so that
 				// call must return rules in the same order as the false call used to fill the
 				// tree.
-				if(vari[0][0]=='0'){
-					t.Remove(t.GetStartWith("EFI",true)[int.Parse(vari[1])]);
+				if(indexes[0][0]=='0'){
+					rules.Remove(rules.GetStartWith("EFI",true)[int.Parse(indexes[1])]);
 				}else
-				if(vari[0][0]=='1'){
-					t.Remove(t.GetStartWith("EFL",true)[int.Parse(vari[1])]);
+				if(indexes[0][0]=='1'){
+					rules.Remove(rules.GetStartWith("EFL",true)[int.Parse(indexes[1])]);
 				}else
-				if(vari[0][0]=='2'){
-					t.Remove(t.GetStartWith("EEX",true)[int.Parse(vari[1])]);
+				if(indexes[0][0]=='2'){
+					rules.Remove(rules.GetStartWith("EEX",true)[int.Parse(indexes[1])]);
 				}else
-				if(vari[0][0]=='3'){
-					t.Remove(t.GetStartWith("AFI",true)[int.Parse(vari[1])]);
+				if(indexes[0][0]=='3'){
+					rules.Remove(rules.GetStartWith("AFI",true)[int.Parse(indexes[1])]);
 				}else
-				if(vari[0][0]=='4'){
-					t.Remove(t.GetStartWith("AFL",true)[int.Parse(vari[1])]);
+				if(indexes[0][0]=='4'){
+					rules.Remove(rules.GetStartWith("AFL",true)[int.Parse(indexes[1])]);
 				}else
-				if(vari[0][0]=='5'){
-					t.Remove(t.GetStartWith("AEX",true)[int.Parse(vari[1])]);
+				if(indexes[0][0]=='5'){
+					rules.Remove(rules.GetStartWith("AEX",true)[int.Parse(indexes[1])]);
 				}
 				reloadRuleAv();
 				// Rules are rebuilt first, then the on-access exclusions are refreshed so new
@@ -355,26 +355,26 @@ public partial class MainWindow: Gtk.Window
 	protected virtual void OnBtnAvRuleAddClicked (object sender, System.EventArgs e)
 	{
 		if(lastAvRules!=null){
-			string[] vari=lastAvRules.Split(':');
-			if(vari.Length==1||vari.Length==2){
-				AvFileRules t=new AvFileRules();
-				if(vari[0][0]=='0'){
-					t.Add("EFI",txtAvRule.Text);
+			string[] indexes=lastAvRules.Split(':');
+			if(indexes.Length==1||indexes.Length==2){
+				AvFileRules rules=new AvFileRules();
+				if(indexes[0][0]=='0'){
+					rules.Add("EFI",txtAvRule.Text);
 				}else
-				if(vari[0][0]=='1'){
-					t.Add("EFL",txtAvRule.Text);
+				if(indexes[0][0]=='1'){
+					rules.Add("EFL",txtAvRule.Text);
 				}else
-				if(vari[0][0]=='2'){
-					t.Add("EEX",txtAvRule.Text);
+				if(indexes[0][0]=='2'){
+					rules.Add("EEX",txtAvRule.Text);
 				}else
-				if(vari[0][0]=='3'){
-					t.Add("AFI",txtAvRule.Text);
+				if(indexes[0][0]=='3'){
+					rules.Add("AFI",txtAvRule.Text);
 				}else
-				if(vari[0][0]=='4'){
-					t.Add("AFL",txtAvRule.Text);
+				if(indexes[0][0]=='4'){
+					rules.Add("AFL",txtAvRule.Text);
 				}else
-				if(vari[0][0]=='5'){
-					t.Add("AEX",txtAvRule.Text);
+				if(indexes[0][0]=='5'){
+					rules.Add("AEX",txtAvRule.Text);
 				}
 				reloadRuleAv();
 				FileEvent.RefreshExluded();
@@ -401,11 +401,11 @@ public partial class MainWindow: Gtk.Window
 	protected virtual void OnBtnQuaranteneRemoveClicked (object sender, System.EventArgs e)
 	{
 		if(lastQuarantene!=-1){
-			QuaranteneRules men=new QuaranteneRules();
-			string actualPath=men.GetActualPath(lastQuarantene);
+			QuaranteneRules quarantene=new QuaranteneRules();
+			string actualPath=quarantene.GetActualPath(lastQuarantene);
 			FileFS fm=new FileFS(actualPath);
 			if(fm.Remove()){
-				men.Remove(lastQuarantene);
+				quarantene.Remove(lastQuarantene);
 				reloadQuaranteneGui();
 			}else{
 				Console.WriteLine("Erase fails for access file exception");
@@ -418,17 +418,17 @@ public partial class MainWindow: Gtk.Window
 		// Field 0 is the original location and field 1 the stored file.
 		if(lastQuarantene!=-1){
 			//first of all add the file exception
-			QuaranteneRules men=new QuaranteneRules();
-			string[] v=men.Get(lastQuarantene).Split('|');
-			AvFileRules pi=new AvFileRules();
+			QuaranteneRules quarantene=new QuaranteneRules();
+			string[] v=quarantene.Get(lastQuarantene).Split('|');
+			AvFileRules avRules=new AvFileRules();
 			// The exclusion is added and refreshed before the move, so on-access scanning skips
 			// the file as it reappears at its original place.
-			pi.Add("EFI",v[0]);
+			avRules.Add("EFI",v[0]);
 			FileEvent.RefreshExluded();
 			FileFS fm=new FileFS(v[1]);
 			// If the move fails the exclusion rule stays but the quarantine entry remains.
 			if(fm.Move(v[0])){
-				men.Remove(lastQuarantene);
+				quarantene.Remove(lastQuarantene);
 				reloadQuaranteneGui();
 				reloadRuleAv();
 			}else{
