@@ -559,13 +559,13 @@ namespace OpenAVgui
 				lock(buffer){
 					virusFound++;
 					Db infectedFiles = new Db(Module.localPath +"conf"+System.IO.Path.DirectorySeparatorChar+ "quarantene");
-					string[] vns = virus.Split('\n');
-					int separator = SplitClamReturn(vns[0]);
-					if(vns.Length==2){
-						string vname = vns[0].Substring(separator+2,vns[0].Length-(separator+2)).Trim();
+					string[] lines = virus.Split('\n');
+					int separator = SplitClamReturn(lines[0]);
+					if(lines.Length==2){
+						string vname = lines[0].Substring(separator+2,lines[0].Length-(separator+2)).Trim();
 						if(vname.EndsWith("FOUND")) vname=vname.Substring(0,vname.Length-6);
 						Console.WriteLine("NOME DEL VIRUS ["+vname+"]");
-						infectedFiles.Add(string.Concat(vns[0].Substring(0,separator),'|',getActualVirusPath(vns[1].Substring(separator+2,vns[1].Length-(separator+2)))	,'|',vname));
+						infectedFiles.Add(string.Concat(lines[0].Substring(0,separator),'|',getActualVirusPath(lines[1].Substring(separator+2,lines[1].Length-(separator+2)))	,'|',vname));
 						//on the GUI thread, still under the lock so that no scan thread writes the records it reads
 						Gtk.Application.Invoke(delegate { lock(buffer){ if(Module.MainWin!=null) Module.MainWin.reloadQuaranteneGui(); } });
 						new MsgNotify(Module.localPath+ "notifyv.png", "OpenAV moved to quarantene a virus", vname);
